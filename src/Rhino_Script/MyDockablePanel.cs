@@ -4,8 +4,6 @@ using Eto.Forms;
 using Eto.Drawing;
 using Rhino;
 using Rhino.UI;
-using Rhino.Display;
-using Rhino.Geometry;
 using Rhino.Commands;
 using System.Text.Json;
 using System.Linq;
