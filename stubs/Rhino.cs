@@ -6,7 +6,6 @@
 //   RhinoHost.Exit()        Rhino exits: calls the plug-in's OnShutdown, then forgets its commands and panels
 //   Panels.Registrations    the panels that RegisterPanel kept
 //   Panels.GetPanel(id)     the open panel with that id, or null
-//   RhinoDoc.UndoRecordingIsActive   whether an undo record is open
 // RhinoApp.RunScript runs a registered command by its English name and raises Idle once it has finished.
 using System;
 using System.Collections.Generic;
