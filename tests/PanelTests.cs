@@ -106,8 +106,8 @@ namespace HotReloadDemo2.Tests
         public void CheckingTheCharacterSwitchIsRefusedByTheLicenceAndUncheckedAgain()
         {
             Start();
-            var aiguoxi = Find<CheckBox>(Tab("按钮显示"), c => c.Text == "切换法国字符");
-            var enable = Find<CheckBox>(Tab("按钮显示"), c => c.Text == "切换ENABLED");
+            var aiguoxi = CheckBox("切换法国字符");
+            var enable = CheckBox("切换ENABLED");
 
             aiguoxi.Checked = true;
             enable.Checked = true;
@@ -127,10 +127,10 @@ namespace HotReloadDemo2.Tests
 
             Start();
 
-            Assert.True(Find<CheckBox>(Tab("按钮显示"), c => c.Text == "切换ENABLED").Checked);
+            Assert.True(CheckBox("切换ENABLED").Checked);
             Assert.Contains("Unknown command: AutoSwitchInputMethod", Lines);
             Assert.Contains("授权验证失败: 授权服务器拒绝了 HotReloadDemo2", Lines);
-            Assert.False(Find<CheckBox>(Tab("按钮显示"), c => c.Text == "切换法国字符").Checked);
+            Assert.False(CheckBox("切换法国字符").Checked);
             Assert.Contains("iguoChecked=False", Config);
         }
 

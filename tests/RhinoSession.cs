@@ -54,6 +54,8 @@ namespace HotReloadDemo2.Tests
 
         protected Button Button(string tab, string text) => Find<Button>(Tab(tab), b => b.Text == text);
 
+        protected CheckBox CheckBox(string text) => Find<CheckBox>(Tab("按钮显示"), c => c.Text == text);
+
         protected Expander List(string title) =>
             Find<Expander>(Tab("指令"), e => ((Tuple<string, Label>)e.Tag).Item2.Text == title);
 
