@@ -12,7 +12,7 @@ namespace Annotations {
         internal static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if ((resourceMan == null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("\u00A0.\u2001", typeof(IconResources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Annotations.IconResources", typeof(IconResources).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;
