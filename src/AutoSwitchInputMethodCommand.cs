@@ -1,4 +1,4 @@
-using a;
+using Localization;
 using Rhino;
 using Rhino.Commands;
 using RhinoConmon;
@@ -68,7 +68,7 @@ namespace HotReloadDemo2
 
         public static AutoSwitchInputMethodCommand Instance { get; private set; }
 
-        public override string EnglishName => PanelStrings.pm();
+        public override string EnglishName => PanelStrings.AutoSwitchInputMethodCommandName();
 
         protected override Rhino.Commands.Result RunCommand(Rhino.RhinoDoc doc, RunMode mode)
         {
@@ -98,7 +98,7 @@ namespace HotReloadDemo2
 
             if (_isRunning)
             {
-                RhinoApp.WriteLine(PanelStrings.qk()); return Rhino.Commands.Result.Success;
+                RhinoApp.WriteLine(PanelStrings.AutoSwitchAlreadyRunning()); return Rhino.Commands.Result.Success;
             }
 
             IntPtr hMod = GetModuleHandle(Process.GetCurrentProcess().MainModule.ModuleName);
@@ -106,7 +106,7 @@ namespace HotReloadDemo2
 
             if (_hookID == IntPtr.Zero)
             {
-                RhinoApp.WriteLine(PanelStrings.ql());
+                RhinoApp.WriteLine(PanelStrings.ErrorSettingMouseHook());
 
                 // 触发授权失败事件
                 OnAuthorizationFailed?.Invoke();
@@ -114,7 +114,7 @@ namespace HotReloadDemo2
             }
 
             _isRunning = true;
-            RhinoApp.WriteLine(PanelStrings.qm());
+            RhinoApp.WriteLine(PanelStrings.AutoSwitchStarted());
 
             return Rhino.Commands.Result.Success;
         }
@@ -151,10 +151,10 @@ namespace HotReloadDemo2
             string className = GetClassNameString(hWnd);
             if (string.IsNullOrEmpty(className)) return false;
 
-            if (className.Contains(PanelStrings.qn(), StringComparison.OrdinalIgnoreCase) ||
-                className.Contains(PanelStrings.qo(), StringComparison.OrdinalIgnoreCase) ||
-                className.Contains(PanelStrings.qp(), StringComparison.OrdinalIgnoreCase) ||
-                className.Contains(PanelStrings.qq(), StringComparison.OrdinalIgnoreCase))
+            if (className.Contains(PanelStrings.AfxFrameOrViewClassName(), StringComparison.OrdinalIgnoreCase) ||
+                className.Contains(PanelStrings.RhinoViewClassName(), StringComparison.OrdinalIgnoreCase) ||
+                className.Contains(PanelStrings.CommandPromptClassName(), StringComparison.OrdinalIgnoreCase) ||
+                className.Contains(PanelStrings.CommandLineClassName(), StringComparison.OrdinalIgnoreCase))
             {
                 return true;
             }
@@ -165,10 +165,10 @@ namespace HotReloadDemo2
                 string parentClass = GetClassNameString(parentHandle);
                 if (!string.IsNullOrEmpty(parentClass))
                 {
-                    if (parentClass.Contains(PanelStrings.qr(), StringComparison.OrdinalIgnoreCase) ||
-                        parentClass.Contains(PanelStrings.qs(), StringComparison.OrdinalIgnoreCase) ||
-                        parentClass.Contains(PanelStrings.qt(), StringComparison.OrdinalIgnoreCase) ||
-                         parentClass.Equals(PanelStrings.qu(), StringComparison.OrdinalIgnoreCase))
+                    if (parentClass.Contains(PanelStrings.RhinoViewportClassName(), StringComparison.OrdinalIgnoreCase) ||
+                        parentClass.Contains(PanelStrings.RhinoCommandPromptClassName(), StringComparison.OrdinalIgnoreCase) ||
+                        parentClass.Contains(PanelStrings.RhinoCommandLineClassName(), StringComparison.OrdinalIgnoreCase) ||
+                         parentClass.Equals(PanelStrings.RhinoUICommandPromptClassName(), StringComparison.OrdinalIgnoreCase))
                     {
                         return true;
                     }
@@ -176,7 +176,7 @@ namespace HotReloadDemo2
                 parentHandle = GetParent(parentHandle);
             }
 
-            if (className.StartsWith(PanelStrings.qv(), StringComparison.OrdinalIgnoreCase))
+            if (className.StartsWith(PanelStrings.EditClassName(), StringComparison.OrdinalIgnoreCase))
             {
                 IntPtr parent = GetParent(hWnd);
                 while (parent != IntPtr.Zero)
@@ -184,7 +184,7 @@ namespace HotReloadDemo2
                     string parentClass = GetClassNameString(parent);
                     if (!string.IsNullOrEmpty(parentClass))
                     {
-                        if (parentClass.Contains(PanelStrings.qw(), StringComparison.OrdinalIgnoreCase))
+                        if (parentClass.Contains(PanelStrings.CommandClassName(), StringComparison.OrdinalIgnoreCase))
                         {
                             return true;
                         }
@@ -204,7 +204,7 @@ namespace HotReloadDemo2
                 keybd_event(VK_CAPITAL, 0x45, KEYEVENTF_EXTENDEDKEY, UIntPtr.Zero);
                 keybd_event(VK_CAPITAL, 0x45, KEYEVENTF_EXTENDEDKEY | KEYEVENTF_KEYUP, UIntPtr.Zero);
 
-                RhinoApp.WriteLine(PanelStrings.qx() + (desiredState ? PanelStrings.qz() : PanelStrings.qy()));
+                RhinoApp.WriteLine(PanelStrings.CapsLockSwitchedTo() + (desiredState ? PanelStrings.On() : PanelStrings.Off()));
             }
         }
 
@@ -222,7 +222,7 @@ namespace HotReloadDemo2
                 _hookID = IntPtr.Zero;
             }
             _isRunning = false;
-            RhinoApp.WriteLine(PanelStrings.ra());
+            RhinoApp.WriteLine(PanelStrings.AutoSwitchStopped());
         }
 
         public void Cleanup()

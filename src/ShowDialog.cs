@@ -1,5 +1,4 @@
-using a;
-using HotReloadDemo2;
+using Localization;
 using Rhino;
 using Rhino.Commands;
 using Rhino.UI;
@@ -18,23 +17,23 @@ namespace HotReloadDemo2
 
         public static ShowDialog Instance { get; private set; }
 
-        public override string EnglishName => PanelStrings.qd();
+        public override string EnglishName => PanelStrings.ShowDialogCommandName();
 
         protected override Rhino.Commands.Result RunCommand(Rhino.RhinoDoc doc, RunMode mode)
         {
             try
             {
-                RhinoApp.WriteLine(PanelStrings.qe());
+                RhinoApp.WriteLine(PanelStrings.OpeningPanel());
 
                 Rhino.UI.Panels.OpenPanel(MyDockablePanel.PanelId, true);//打开MyDockablePanel面板
 
-                RhinoApp.WriteLine(PanelStrings.qf());
+                RhinoApp.WriteLine(PanelStrings.PanelOpened());
                 
                 return Rhino.Commands.Result.Success;
             }
             catch (Exception ex)
             {
-                RhinoApp.WriteLine(PanelStrings.qg() + ex.Message);
+                RhinoApp.WriteLine(PanelStrings.ErrorOpeningPanel() + ex.Message);
 
                 return Rhino.Commands.Result.Failure;
             }
@@ -49,7 +48,7 @@ namespace HotReloadDemo2
 
         public static StopZysrfCommand Instance { get; private set; }
 
-        public override string EnglishName => PanelStrings.pn();
+        public override string EnglishName => PanelStrings.StopZysrfCommandName();
 
         protected override Rhino.Commands.Result RunCommand(Rhino.RhinoDoc doc, RunMode mode)
         {

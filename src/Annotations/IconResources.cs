@@ -30,7 +30,7 @@ namespace Annotations {
         }
 
         internal static System.Drawing.Icon GetIcon() {
-            object obj = ResourceManager.GetObject(a.PanelStrings.qc(), resourceCulture);
+            object obj = ResourceManager.GetObject(Localization.PanelStrings.PanelIconName(), resourceCulture);
             return ((System.Drawing.Icon)(obj));
         }
     }
