@@ -38,7 +38,7 @@ namespace HotReloadDemo2
         private static readonly Color MenuLime = Color.FromArgb(160, 140, 220, 255);
         private CheckBox _aiguoxiCheckBox;
         private bool _aiguoxiChecked;
-        private CheckBox _enableChecked;
+        private CheckBox _enableCheckBox;
         private bool _enableCtrlEChecked;
         private Dictionary<string, string> _buttonScriptNames = new Dictionary<string, string>();
         private Dictionary<string, string> _buttonDisplayNames = new Dictionary<string, string>();
@@ -151,7 +151,7 @@ namespace HotReloadDemo2
                     RhinoApp.InvokeOnUiThread(new Action(() =>
                         RhinoApp.RunScript("_AutoSwitchInputMethodByViewport ", false)));
                 }
-                if (_enableChecked != null && _enableCtrlEChecked)
+                if (_enableCheckBox != null && _enableCtrlEChecked)
                 {
                     RhinoApp.InvokeOnUiThread(new Action(() =>
                         RhinoApp.RunScript("_AutoSwitchInputMethod ", false)));
@@ -335,13 +335,13 @@ namespace HotReloadDemo2
             _aiguoxiCheckBox = new CheckBox();
             _aiguoxiCheckBox.Text = "切换法国字符";
             _aiguoxiCheckBox.Checked = _aiguoxiChecked;
-            _aiguoxiCheckBox.CheckedChanged += new EventHandler<EventArgs>(AIguoxiCheckBox_CheckedChanged);
+            _aiguoxiCheckBox.CheckedChanged += new EventHandler<EventArgs>(AiguoxiCheckBox_CheckedChanged);
             toolLayout.Items.Add(_aiguoxiCheckBox);
-            _enableChecked = new CheckBox();
-            _enableChecked.Text = "切换ENABLED";
-            _enableChecked.Checked = _enableCtrlEChecked;
-            _enableChecked.CheckedChanged += new EventHandler<EventArgs>(EnableChecked_CheckedChanged);
-            toolLayout.Items.Add(_enableChecked);
+            _enableCheckBox = new CheckBox();
+            _enableCheckBox.Text = "切换ENABLED";
+            _enableCheckBox.Checked = _enableCtrlEChecked;
+            _enableCheckBox.CheckedChanged += new EventHandler<EventArgs>(EnableCheckBox_CheckedChanged);
+            toolLayout.Items.Add(_enableCheckBox);
             var colorButtonLayout = new StackLayout();
             colorButtonLayout.Orientation = Orientation.Horizontal;
             colorButtonLayout.Spacing = 4;
@@ -504,7 +504,7 @@ namespace HotReloadDemo2
                 Border = BorderType.None
             };
         }
-        private Expander CreateExpander(string symbol, string originalName, Eto.Forms.Control content, Color titleColor = default(Color), bool allowDragReorder = false)
+        private Expander CreateExpander(string symbol, string originalName, Eto.Forms.Control content, Color titleColor = default(Color), bool allowRename = false)
         {
             var displayName = _expanderDisplayNames.ContainsKey(originalName) ? _expanderDisplayNames[originalName] : originalName;
             var headerPanel = new Panel();
@@ -532,7 +532,7 @@ namespace HotReloadDemo2
             titleLabel.Cursor = Cursors.Default;
             headerLayout.Items.Add(titleLabel);
             headerPanel.Content = headerLayout;
-            if (allowDragReorder && _expanderKeys.Contains(originalName))
+            if (allowRename && _expanderKeys.Contains(originalName))
             {
                 headerPanel.MouseDown += (sender, s) =>
                 {
@@ -562,20 +562,20 @@ namespace HotReloadDemo2
                 SaveConfiguration();
             };
         }
-        private Eto.Forms.Control CreateDisplayButtonPanel(string[] buttonNames, bool allowDragReorder)
+        private Eto.Forms.Control CreateDisplayButtonPanel(string[] buttonNames, bool allowRename)
         {
             var buttonsPerColumn = (buttonNames.Length + 1) / 2;
             var leftColumn = new StackLayout();
             leftColumn.Spacing = 2;
             for (int i = 0; i < buttonsPerColumn; i++)
             {
-                leftColumn.Items.Add(CreateDisplayButton(buttonNames[i], allowDragReorder));
+                leftColumn.Items.Add(CreateDisplayButton(buttonNames[i], allowRename));
             }
             var rightColumn = new StackLayout();
             rightColumn.Spacing = 2;
             for (int i = buttonsPerColumn; i < buttonNames.Length; i++)
             {
-                rightColumn.Items.Add(CreateDisplayButton(buttonNames[i], allowDragReorder));
+                rightColumn.Items.Add(CreateDisplayButton(buttonNames[i], allowRename));
             }
             return new StackLayout
             {
@@ -584,29 +584,29 @@ namespace HotReloadDemo2
                 Items = { leftColumn, rightColumn }
             };
         }
-        private Eto.Forms.Button CreateDisplayButton(string scriptName, bool allowDragReorder)
+        private Eto.Forms.Button CreateDisplayButton(string buttonKey, bool allowRename)
         {
-            var displayName = _buttonDisplayNames.ContainsKey(scriptName) ? _buttonDisplayNames[scriptName] : scriptName;
+            var displayName = _buttonDisplayNames.ContainsKey(buttonKey) ? _buttonDisplayNames[buttonKey] : buttonKey;
             var button = new Eto.Forms.Button();
             button.Text = displayName;
             button.Size = new Eto.Drawing.Size(BUTTON_WIDTH, BUTTON_HEIGHT);
             button.Font = Fonts.Sans(10);
             button.TextColor = Colors.Black;
-            UpdateButtonToolTip(button, scriptName, allowDragReorder);
-            _buttonReferences[scriptName] = button;
+            UpdateButtonToolTip(button, buttonKey, allowRename);
+            _buttonReferences[buttonKey] = button;
             button.Click += (sender, e) =>
             {
-                string scriptToExecute = GetScriptNameByDisplayName(scriptName);
+                string scriptToExecute = GetButtonScriptName(buttonKey);
                 if (!string.IsNullOrEmpty(scriptToExecute))
                 {
                     ExecuteScript(scriptToExecute);
                 }
                 else
                 {
-                    LogMessage($"按钮 '{scriptName}' 未配置脚本名称，请通过右键菜单 → 指令设置 配置", MessageLevel.Warning);
+                    LogMessage($"按钮 '{buttonKey}' 未配置脚本名称，请通过右键菜单 → 指令设置 配置", MessageLevel.Warning);
                 }
             };
-            if (allowDragReorder)
+            if (allowRename)
             {
                 button.MouseDown += (sender, s) =>
                 {
@@ -614,17 +614,17 @@ namespace HotReloadDemo2
                     {
                         s.Handled = true;
 
-    ShowRenameDialog(scriptName, allowDragReorder);
+                        ShowRenameDialog(buttonKey, allowRename);
                     }
                 };
             }
             return button;
         }
-        private void UpdateButtonToolTip(Eto.Forms.Button button, string scriptName, bool allowDragReorder)
+        private void UpdateButtonToolTip(Eto.Forms.Button button, string buttonKey, bool allowRename)
         {
-            var scriptToExecute = GetScriptNameByDisplayName(scriptName);
-            var displayName = _buttonDisplayNames.ContainsKey(scriptName) ? _buttonDisplayNames[scriptName] : scriptName;
-            if (allowDragReorder)
+            var scriptToExecute = GetButtonScriptName(buttonKey);
+            var displayName = _buttonDisplayNames.ContainsKey(buttonKey) ? _buttonDisplayNames[buttonKey] : buttonKey;
+            if (allowRename)
             {
                 button.ToolTip = $"显示名: {displayName}\n对应指令: {scriptToExecute}";
             }
@@ -633,19 +633,19 @@ namespace HotReloadDemo2
                 button.ToolTip = $"左键点击执行指令。请在该标签页中配置指令\n当前执行的指令名称:{scriptToExecute}";
             }
         }
-        private string GetScriptNameByDisplayName(string displayName)
+        private string GetButtonScriptName(string buttonKey)
         {
-            return _buttonScriptNames.TryGetValue(displayName, out var scriptName) ? scriptName : string.Empty;
+            return _buttonScriptNames.TryGetValue(buttonKey, out var scriptName) ? scriptName : string.Empty;
         }
-        private void SetButtonScriptName(string displayName, string scriptName)
+        private void SetButtonScriptName(string buttonKey, string scriptName)
         {
-            if (_buttonScriptNames.ContainsKey(displayName))
+            if (_buttonScriptNames.ContainsKey(buttonKey))
             {
-                _buttonScriptNames[displayName] = scriptName;
+                _buttonScriptNames[buttonKey] = scriptName;
             }
             else
             {
-                _buttonScriptNames.Add(displayName, scriptName);
+                _buttonScriptNames.Add(buttonKey, scriptName);
             }
         }
         private void ExecuteScript(string scriptName)
@@ -690,29 +690,29 @@ namespace HotReloadDemo2
         {
             foreach (var kvp in _buttonReferences)
             {
-                var scriptName = kvp.Key;
-                var displayName = _buttonDisplayNames.TryGetValue(scriptName, out var name) ? name : scriptName;
+                var buttonKey = kvp.Key;
+                var displayName = _buttonDisplayNames.TryGetValue(buttonKey, out var name) ? name : buttonKey;
                 kvp.Value.Text = displayName;
-                UpdateButtonToolTip(kvp.Value, scriptName, true);
+                UpdateButtonToolTip(kvp.Value, buttonKey, true);
             }
         }
-        private void ShowRenameDialog(string originalName, bool allowDragReorder)
+        private void ShowRenameDialog(string originalName, bool allowRename)
         {
             try
             {
-                RhinoApp.InvokeOnUiThread(new Action(() => ShowButtonSettingsDialog(originalName, allowDragReorder)));
+                RhinoApp.InvokeOnUiThread(new Action(() => ShowButtonSettingsDialog(originalName, allowRename)));
             }
             catch (Exception ex)
             {
                 LogMessage("打开按钮设置失败: " + ex.Message, MessageLevel.Error);
             }
         }
-        private void ShowButtonSettingsDialog(string originalName, bool allowDragReorder)
+        private void ShowButtonSettingsDialog(string originalName, bool allowRename)
         {
             var currentDisplayName = _buttonDisplayNames.ContainsKey(originalName)
                 ? _buttonDisplayNames[originalName]
                 : originalName;
-            var currentScriptName = GetScriptNameByDisplayName(originalName);
+            var currentScriptName = GetButtonScriptName(originalName);
             var dialog = new Dialog<bool?>();
             dialog.Title = $"按钮设置: {currentDisplayName}";
             dialog.ClientSize = new Eto.Drawing.Size(480, 220);
@@ -721,7 +721,7 @@ namespace HotReloadDemo2
             var layout = new StackLayout();
             layout.Spacing = 8;
             TextBox displayNameBox = null;
-            if (allowDragReorder)
+            if (allowRename)
             {
                 var displayNameLabel = new Label
                 {
@@ -793,21 +793,21 @@ namespace HotReloadDemo2
             okButton.Size = new Eto.Drawing.Size(80, 35);
             okButton.Click += (s, e) =>
             {
-                var newDisplayName = allowDragReorder ? displayNameBox.Text.Trim() : currentDisplayName;
+                var newDisplayName = allowRename ? displayNameBox.Text.Trim() : currentDisplayName;
                 var newScriptName = scriptNameBox.Text.Trim();
                 if (string.IsNullOrEmpty(newDisplayName))
                 {
                     ShowMessage("显示名称不能为空", "注意", MessageBoxButtons.OK, MessageBoxType.Warning);
                     return;
                 }
-                if (allowDragReorder && newDisplayName != currentDisplayName &&
+                if (allowRename && newDisplayName != currentDisplayName &&
                     _buttonDisplayNames.Any(kvp => kvp.Key != originalName && kvp.Value == newDisplayName))
                 {
                     ShowMessage($"显示名称 '{newDisplayName}' 已被使用，请使用其他名称", "注意", MessageBoxButtons.OK, MessageBoxType.Warning);
                     return;
                 }
                 var needsSave = false;
-                if (allowDragReorder && newDisplayName != currentDisplayName)
+                if (allowRename && newDisplayName != currentDisplayName)
                 {
                     _buttonDisplayNames[originalName] = newDisplayName;
                     if (_buttonReferences.TryGetValue(originalName, out var button))
@@ -825,7 +825,7 @@ namespace HotReloadDemo2
                 {
                     if (_buttonReferences.TryGetValue(originalName, out var grabButton))
                     {
-                        UpdateButtonToolTip(grabButton, originalName, allowDragReorder);
+                        UpdateButtonToolTip(grabButton, originalName, allowRename);
                     }
                     SaveConfiguration();
                 }
@@ -895,7 +895,7 @@ namespace HotReloadDemo2
                 _expanderDisplayNames[originalName] = newName;
                 SaveConfiguration();
 
-rebuild_tag_settingsTab();
+                RebuildCommandTab();
                 dialog.Close(true);
             };
             var cancelButton = new Eto.Forms.Button();
@@ -910,7 +910,7 @@ rebuild_tag_settingsTab();
             dialog.Content = layout;
             dialog.ShowModal(this);
         }
-        private void rebuild_tag_settingsTab()
+        private void RebuildCommandTab()
         {
             if (Content is TabControl mainTabControl && mainTabControl.Pages.Count >= 2)
             {
@@ -1230,7 +1230,7 @@ rebuild_tag_settingsTab();
                 ShowMessage($"无法打开配置文件,BUG暂感谢您: {ex.Message}", "ERROR", MessageBoxButtons.OK, MessageBoxType.Error);
             }
         }
-        private void AIguoxiCheckBox_CheckedChanged(object sender, EventArgs s)
+        private void AiguoxiCheckBox_CheckedChanged(object sender, EventArgs s)
         {
             _aiguoxiChecked = _aiguoxiCheckBox.Checked == true;
             SaveConfiguration();
@@ -1244,11 +1244,11 @@ rebuild_tag_settingsTab();
             }
         }
 
-        private void EnableChecked_CheckedChanged(object sender, EventArgs s)
+        private void EnableCheckBox_CheckedChanged(object sender, EventArgs s)
         {
-            _enableCtrlEChecked = _enableChecked.Checked == true;
+            _enableCtrlEChecked = _enableCheckBox.Checked == true;
             SaveConfiguration();
-            if (_enableChecked.Checked == true)
+            if (_enableCheckBox.Checked == true)
             {
                 RhinoApp.RunScript("_AutoSwitchInputMethod ", false);
             }
