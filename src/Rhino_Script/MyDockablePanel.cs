@@ -335,12 +335,12 @@ namespace HotReloadDemo2
             _aiguoxiCheckBox = new CheckBox();
             _aiguoxiCheckBox.Text = "切换法国字符";
             _aiguoxiCheckBox.Checked = _aiguoxiChecked;
-            _aiguoxiCheckBox.CheckedChanged += new EventHandler<EventArgs>(AiguoxiCheckBox_CheckedChanged);
+            _aiguoxiCheckBox.CheckedChanged += AiguoxiCheckBox_CheckedChanged;
             toolLayout.Items.Add(_aiguoxiCheckBox);
             _enableCheckBox = new CheckBox();
             _enableCheckBox.Text = "切换ENABLED";
             _enableCheckBox.Checked = _enableCtrlEChecked;
-            _enableCheckBox.CheckedChanged += new EventHandler<EventArgs>(EnableCheckBox_CheckedChanged);
+            _enableCheckBox.CheckedChanged += EnableCheckBox_CheckedChanged;
             toolLayout.Items.Add(_enableCheckBox);
             var colorButtonLayout = new StackLayout();
             colorButtonLayout.Orientation = Orientation.Horizontal;
@@ -370,7 +370,7 @@ namespace HotReloadDemo2
             var helpButton = new Eto.Forms.Button();
             helpButton.Text = "📱 使用帮助";
             helpButton.Width = 80;
-            helpButton.Height = 24;
+            helpButton.Height = BUTTON_HEIGHT;
             helpButton.Font = Fonts.Sans(10);
             helpButton.Click += (s, e) => RhinoApp.RunScript("Getsomehelp ", false);
             toolLayout.Items.Add(helpButton);
@@ -462,28 +462,28 @@ namespace HotReloadDemo2
             resetButton.Height = 28;
             resetButton.Font = Fonts.Sans(10);
             resetButton.TextColor = Colors.Black;
-            resetButton.Click += new EventHandler<EventArgs>(ResetButton_Click);
+            resetButton.Click += ResetButton_Click;
             var clearButton = new Eto.Forms.Button();
             clearButton.Text = "清除配置文件";
             clearButton.Width = 140;
             clearButton.Height = 28;
             clearButton.Font = Fonts.Sans(10);
             clearButton.TextColor = Colors.Black;
-            clearButton.Click += new EventHandler<EventArgs>(ClearButton_Click);
+            clearButton.Click += ClearButton_Click;
             var openButton = new Eto.Forms.Button();
             openButton.Text = "打开配置文件";
             openButton.Width = 140;
             openButton.Height = 28;
             openButton.Font = Fonts.Sans(10);
             openButton.TextColor = Colors.Black;
-            openButton.Click += new EventHandler<EventArgs>(OpenButton_Click);
+            openButton.Click += OpenButton_Click;
             var supportButton = new Eto.Forms.Button();
             supportButton.Text = "在线帮助";
             supportButton.Width = 140;
             supportButton.Height = 28;
             supportButton.Font = Fonts.Sans(10);
             supportButton.TextColor = Colors.Black;
-            supportButton.Click += new EventHandler<EventArgs>(SupportButton_Click);
+            supportButton.Click += SupportButton_Click;
             var buttonLayout = new StackLayout();
             buttonLayout.Spacing = 6;
             buttonLayout.Items.Add(resetButton);
@@ -1301,8 +1301,7 @@ namespace HotReloadDemo2
                     levelString = "INFO";
                     break;
             }
-            var logMessage = $"{levelString}: {message}";
-            RhinoApp.WriteLine(logMessage);
+            RhinoApp.WriteLine($"{levelString}: {message}");
         }
         public void Dispose()
         {
